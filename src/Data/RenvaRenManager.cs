@@ -8,7 +8,6 @@ using RenvaRen.Data.Project;
 using RenvaRen.Manager;
 using RenvaRen.Util;
 using RenvaRen.Util.Extension;
-using Microsoft.WindowsAPICodePack.Shell;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -1914,7 +1913,7 @@ namespace RenvaRen.Data
 
 			// The template is saved without photos, so only the structure is stored.
 			FolderDataManager.AddUserDefFolderResult result = this.FolderManager.AddUserDefFolder(newFolderData.GetCloneWithoutPhotos());
-			if (result != FolderDataManager.AddUserDefFolderResult.Success)
+			if (result != FolderDataManager.AddUserDefFolderResult.NoError)
 			{
 				operation.ShowDialogObject?.ShowMessageDialog(this.GetAddUserDefFolderResultMessage(result));
 				return null;
@@ -1970,7 +1969,7 @@ namespace RenvaRen.Data
 		{
 			var result = this.FolderManager.CanSaveUserDefFolder(data, isUpdate);
 
-			if (result == FolderDataManager.AddUserDefFolderResult.Success)
+			if (result == FolderDataManager.AddUserDefFolderResult.NoError)
 			{
 				return null;
 			}
@@ -2124,7 +2123,7 @@ namespace RenvaRen.Data
 			FolderData originalFolderData = this.FolderManager.GetFolderData(operation.OldGUID);
 
 			FolderDataManager.AddUserDefFolderResult result = this.FolderManager.UpdateUserDefFolder(newFolderData, operation.OldGUID);
-			if (result != FolderDataManager.AddUserDefFolderResult.Success)
+			if (result != FolderDataManager.AddUserDefFolderResult.NoError)
 			{
 				operation.ShowDialogObject?.ShowMessageDialog(this.GetAddUserDefFolderResultMessage(result));
 				return null;
@@ -2356,7 +2355,7 @@ namespace RenvaRen.Data
 							folderData.FolderList.Add(new FolderItem(folder.Name));
                         }
 						FolderDataManager.AddUserDefFolderResult result1 = this.FolderManager.AddUserDefFolder(folderData);
-						if (result1 != FolderDataManager.AddUserDefFolderResult.Success)
+						if (result1 != FolderDataManager.AddUserDefFolderResult.NoError)
 						{
 							operation.ShowDialogObject?.ShowMessageDialog(this.GetAddUserDefFolderResultMessage(result1));
 						}

@@ -7,7 +7,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
 using System.Windows;
-using static RenvaRen.Util.Extension;
+using RenvaRen.Util.Extension;
 
 namespace RenvaRen.Data.Api
 {

@@ -5,7 +5,7 @@ namespace RenvaRen.Util.Extension
     /// <summary>
     /// パス拡張メソッドクラス
     /// </summary>
-    class PathExtension
+    static class PathExtension
     {
         /// <summary>
         /// 不正な文字列
@@ -17,7 +17,7 @@ namespace RenvaRen.Util.Extension
         /// </summary>
         /// <param name="folderName">フォルダーパス</param>
         /// <param name="replaceChar">置替え文字列</param>
-        public static string GetSanitizedFolderName(string folderName, char replaceChar = '_')
+        public static string GetSanitizedFolderName(this string folderName, char replaceChar = '_')
         {
             var sanitizedFolderName = folderName;
             foreach (var c in INVALID_CHARS)
@@ -32,7 +32,7 @@ namespace RenvaRen.Util.Extension
         /// </summary>
         /// <param name="fileName">ファイル名</param>
         /// <param name="replaceChar">置替え文字列</param>
-        public static string GetSanitizedFileName(string fileName, char replaceChar = '_')
+        public static string GetSanitizedFileName(this string fileName, char replaceChar = '_')
         {
             var sanitizedFileName = fileName;
             foreach (var c in INVALID_CHARS)
@@ -47,7 +47,7 @@ namespace RenvaRen.Util.Extension
         /// </summary>
         /// <param name="text">文字列</param>
         /// <returns>文字列に不正な文字が含まれているか(true:含まれている,false:いない)</returns>
-        public static bool ContainsInvalidChar(string text)
+        public static bool ContainsInvalidChar(this string text)
         {
             foreach (var c in INVALID_CHARS)
             {

@@ -6,7 +6,7 @@ namespace RenvaRen.Util.Extension
     /// <summary>
     /// SHA256ハッシュ計算クラス
     /// </summary>
-	class SHA256Hash
+	static class SHA256Hash
 	{
         /// <summary>
         /// 文字列を指定したエンコードのバイト配列に変換し、
@@ -14,7 +14,7 @@ namespace RenvaRen.Util.Extension
         /// 参考：https://msdn.microsoft.com/ja-jp/library/system.security.cryptography.sha256.aspx
         /// </summary>
         /// <returns>ハッシュ値</returns>
-        public static string GetHashString(string message)
+        public static string GetHashString(this string message)
         {
             // SHA256インスタンスを生成
             var sha256 = SHA256.Create();

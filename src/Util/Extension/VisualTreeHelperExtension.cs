@@ -2,12 +2,12 @@ using System.Windows;
 using System.Windows.Media;
 
 namespace RenvaRen.Util.Extension {
-    class VisualTreeHelperExtension
+    static class VisualTreeHelperExtension
     {
         /// <summary>
         /// 親を遡り指定したTypeの親要素（コントロール）を取得する
         /// </summary>
-        public static T FindAncestor<T>(DependencyObject current)
+        public static T FindAncestor<T>(this DependencyObject current)
             where T : DependencyObject
         {
             // The start element is tested before any parent, so it is returned when it is already
@@ -26,7 +26,7 @@ namespace RenvaRen.Util.Extension {
         /// <summary>
         /// 指定したTypeの子要素（コントロール）を木構造検索して取得する
         /// </summary>
-        public static T GetDescendantByType<T>(Visual element) where T : class
+        public static T GetDescendantByType<T>(this Visual element) where T : class
         {
             if (element == null) return null;
             // Only an exact type match counts here, so an element of a subclass of T is not
