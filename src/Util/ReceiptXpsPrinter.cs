@@ -58,6 +58,43 @@ namespace RenvaRen.Util
         #endregion
 
 
+        #region Publics
+
+        /// <summary>
+        /// 注文控えをA4のXPSファイルに出力する
+        /// </summary>
+        /// <param name="xpsPath">出力先</param>
+        /// <param name="folderData">納品データ</param>
+        /// <param name="loginUser">ログインユーザ</param>
+        /// <param name="bookName">製本型名</param>
+        /// <param name="thumbnailSize">サムネイルのサイズ</param>
+        /// <param name="orderDate">注文日</param>
+        /// <param name="isIndex">インデックスブックの注文か</param>
+        public void OutputReceiptXps(string xpsPath, FolderData folderData, string loginUser, string bookName, int thumbnailSize, DateTime orderDate, bool isIndex)
+        {
+            var doc = isIndex ? CreateFlowDocumentForIndex(folderData, loginUser, bookName, orderDate, thumbnailSize)
+                              : CreateFlowDocumentForDigital(folderData, loginUser, bookName, orderDate, thumbnailSize);
+            doc.PageWidth = A4_WIDTH_MM / MM_PER_INCH * DOCUMENT_DPI;
+            doc.PageHeight = A4_HEIGHT_MM / MM_PER_INCH * DOCUMENT_DPI;
+            doc.ColumnWidth = doc.PageWidth;
+
+            // ページ数を確定させてから書き出す（進捗の分母に使う）
+            var source = ((IDocumentPaginatorSource)doc).DocumentPaginator;
+            source.ComputePageCount();
+            mPageCount = source.PageCount;
+            mPrevPageNumber = 0;
+
+            using (var xps = new XpsDocument(xpsPath, System.IO.FileAccess.ReadWrite))
+            {
+                var writer = XpsDocument.CreateXpsDocumentWriter(xps);
+                writer.WritingProgressChanged += Writer_WritingProgressChanged;
+                writer.Write(new CustomPaginator(doc));
+            }
+        }
+
+        #endregion
+
+
         #region Privates
 
         /// <summary>

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
-using static RenvaRen.MainWindow;
+using static RenvaRen.View.MainWindow;
 
 namespace RenvaRen.View
 {

@@ -1,5 +1,4 @@
 using RenvaRen.Data.Order;
-using RenvaRen.Util.Format.Event;
 using RenvaRen.View.Dialog;
 using RenvaRen.ViewModel;
 using System;

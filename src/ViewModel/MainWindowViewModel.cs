@@ -2060,7 +2060,7 @@ namespace RenvaRen.ViewModel
                 if (result == OkCancelDialog.eResult.Cancel) {
                     return;
                 }
-                if (result == OkCancelDialog.eResult.OK) {
+                if (result == OkCancelDialog.eResult.Ok) {
                     searchSubDir = true;
                 }
             }

@@ -7,7 +7,6 @@ using RenvaRen.Data.Operation;
 using RenvaRen.Data.Order;
 using RenvaRen.Data.Photo;
 using RenvaRen.Manager;
-using RenvaRen.Manager.Appearance;
 using RenvaRen.Util;
 using RenvaRen.Util.Extension;
 using RenvaRen.View.Dialog;
@@ -29,7 +28,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Xps.Packaging;
-using WPFocus.Model;
 
 namespace RenvaRen.ViewModel
 {
@@ -266,11 +264,11 @@ namespace RenvaRen.ViewModel
                     // gets its own message. Any other failure is reported as a compression error.
                     // Either way the window closes without uploading.
                     CloseProgressDialog();
-                    var message =
+                    var errorMessage =
                         (ex is TaskCanceledException ?
                             AppWords.GetString("IDS_MESSAGE_ZIP_ARCHIVE_CANCELLED") :
                             AppWords.GetString("IDS_MESSAGE_ORDER_ERROR_ZIP_COMPRESS"));
-                    ShowMessageDialog(message);
+                    ShowMessageDialog(errorMessage);
                     OnRequestCloseWindow();
                     return;
                 }
@@ -603,7 +601,12 @@ namespace RenvaRen.ViewModel
 
                     var p_page = p_doc.AddPage();
 
-                    using (var p_image = PdfSharp.Drawing.XImage.FromBitmapSource(bitmap))
+                    var encoder = new PngBitmapEncoder();
+                    encoder.Frames.Add(BitmapFrame.Create(bitmap));
+                    var pngStream = new MemoryStream();
+                    encoder.Save(pngStream);
+                    pngStream.Position = 0;
+                    using (var p_image = PdfSharp.Drawing.XImage.FromStream(pngStream))
                     {
                         p_page.Width = p_image.PointWidth;
                         p_page.Height = p_image.PointHeight;

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -8,7 +10,8 @@ namespace RenvaRen.Tests
 {
     /// <summary>
     /// Points LocalApplicationData (XDG_DATA_HOME under Mono) at a temporary folder, so the
-    /// program's files never touch the real profile.
+    /// program's files never touch the real profile, and fills it with the program's own
+    /// start-up copy of its data files (StartUp.CopyResourceFiles; Main goes on to WPF).
     /// </summary>
     internal static class TestEnvironment
     {
@@ -18,6 +21,12 @@ namespace RenvaRen.Tests
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
             Directory.CreateDirectory(AppDir);
+            typeof(StartUp).GetMethod("CopyResourceFiles", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        }
+
+        /// <summary>Makes sure the static set-up above has run.</summary>
+        public static void Prepare()
+        {
         }
 
         /// <summary>LocalApplicationData\RenvaRen, as the program builds it.</summary>
@@ -25,6 +34,25 @@ namespace RenvaRen.Tests
 
         /// <summary>The path the program uses for a file named like @"Resources\UserDef.json".</summary>
         public static string AppFile(string relativePath) => Path.Combine(AppDir, relativePath);
+
+        /// <summary>The program's source folder, for the keys its code asks for.</summary>
+        public static string SourceDir
+        {
+            get
+            {
+                var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+                while (!File.Exists(Path.Combine(dir.FullName, "src", "RenvaRen.csproj")))
+                {
+                    dir = dir.Parent;
+                }
+                return Path.Combine(dir.FullName, "src");
+            }
+        }
+
+        /// <summary>Every .cs and .xaml file of the program.</summary>
+        public static string[] SourceTexts => Directory.GetFiles(SourceDir, "*.*", SearchOption.AllDirectories)
+            .Where(t => (t.EndsWith(".cs") || t.EndsWith(".xaml")) && !t.Contains(Path.DirectorySeparatorChar + "obj" + Path.DirectorySeparatorChar))
+            .Select(File.ReadAllText).ToArray();
 
         /// <summary>A fresh empty folder for a test's own files.</summary>
         public static string NewWorkDir()

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using RenvaRen.Data;
-using RenvaRen.Data.Holder;
 using RenvaRen.Util.Extension;
 using RenvaRen.ViewModel.Dialog;
 

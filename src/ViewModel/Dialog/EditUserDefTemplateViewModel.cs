@@ -225,8 +225,8 @@ namespace RenvaRen.ViewModel.Dialog
                 {
                     // Only edit mode keeps the existing GUID, so the saved data is checked under
                     // the template's current identity.
-                    var folderData = IsEditMode ? new FolderData(TemplateName, PageCount, isAbmTemplateFolder: false, isTmpCopyForEdit: false, type: TemplateType, guid: FolderGuid)
-                                                : new FolderData(TemplateName, PageCount, isAbmTemplateFolder: false, isTmpCopyForEdit: false, type: TemplateType);
+                    var folderData = IsEditMode ? new FolderData(TemplateName, PageCount, false, false, TemplateType, FolderGuid)
+                                                : new FolderData(TemplateName, PageCount, false, false, TemplateType, Guid.NewGuid());
                     foreach(var folderItem in FolderItems)
                     {
                         var targetFolder = new FolderItem(folderItem.Name);

@@ -1,6 +1,5 @@
 using RenvaRen.Data;
 using RenvaRen.Data.Folder;
-using RenvaRen.Data.FolderSet;
 using RenvaRen.Data.Operation;
 using RenvaRen.Util;
 using RenvaRen.View.Dialog;

@@ -71,7 +71,7 @@ namespace RenvaRen.ViewModel.Main
 
                     // Any string other than "Right" rotates left, so an unknown argument still
                     // rotates rather than doing nothing.
-                    var order = (rotateCommandName == "Right" ? eRotateOrientation.RotateRight : eRotateOrientation.RotateLeft);
+                    var order = (rotateCommandName == "Right" ? eRotateOrientation.Right : eRotateOrientation.Left);
 
                     var rotateOperation = new RotateImageOperation(selectedImage.PhotoData, order);
                     RenvaRenManager.SharedManager().DoOperation(rotateOperation, false, false);

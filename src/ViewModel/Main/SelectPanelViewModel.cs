@@ -12,9 +12,6 @@ using RenvaRen.Manager;
 using RenvaRen.Util;
 using RenvaRen.View.Dialog;
 using RenvaRen.ViewModel.Dialog;
-using RenvaRen.Helper;
-using RenvaRen.Util.FileOperation;
-using RenvaRen.Data.RemoteChannel;
 using System.Windows.Threading;
 using System.Windows;
 

@@ -11,7 +11,6 @@ using RenvaRen.Util.Extension;
 using RenvaRen.View.Drag;
 using RenvaRen.View.Dialog;
 using RenvaRen.View.Main.SelectArea;
-using RenvaRen.View.Visual;
 using RenvaRen.ViewModel.Main;
 using RenvaRen.ViewModel.Main.PreviewArea;
 
