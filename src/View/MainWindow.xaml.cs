@@ -696,6 +696,17 @@ namespace RenvaRen.View
 			button.ContextMenu.IsOpen = true;
 		}
 
+		/// <summary>
+		/// The view model raises no change for the menus' check states, so a menu re-reads its
+		/// bindings each time it opens.
+		/// </summary>
+		private void ContextMenu_Opened(object sender, RoutedEventArgs e)
+		{
+			var menu = (ContextMenu)sender;
+			menu.DataContext = null;
+			menu.DataContext = (menu.PlacementTarget as FrameworkElement)?.DataContext;
+		}
+
 		protected override void OnSourceInitialized(EventArgs e)
 		{
 			base.OnSourceInitialized(e);

@@ -406,9 +406,20 @@ namespace RenvaRen.View.Main.SelectArea
 
         private void tbInputName_LostFocus(object sender, RoutedEventArgs e)
         {
-            // 編集モード終了
-            // テキストボックスの名前はMVVMのDataBindでViewModelに反映されているはず
+            this.CommitInputName();
+        }
+
+        /// <summary>
+        /// 編集モードを終了し、入力した名前への変更をViewModelのコマンドで行う（1回の編集で1回だけ）
+        /// </summary>
+        private void CommitInputName()
+        {
+            if (tbInputName.Visibility != Visibility.Visible)
+            {
+                return;
+            }
             tbInputName.Visibility = Visibility.Hidden;
+            (this.DataContext as SelectFolderViewModel)?.FolderNameChangedCommand.Execute(tbInputName.Text);
         }
 
         private void tbInputName_GotFocus(object sender, RoutedEventArgs e)
@@ -421,10 +432,8 @@ namespace RenvaRen.View.Main.SelectArea
         {
             switch (e.Key)
             {
-                // Return only hides the box; the name is already committed by the binding.
                 case Key.Return:
-                    // 編集モード終了
-                    tbInputName.Visibility = Visibility.Hidden;
+                    this.CommitInputName();
                     break;
             }
         }
