@@ -31,6 +31,22 @@ namespace RenvaRen.View.Dialog
             vm.ShowDialogFunc = ShowDialog;
             vm.CloseDialogAction = () => DialogResult = true;
         }
+        /// <summary>
+        /// テンプレート名は、入力欄を離れたときにViewModelで確認してから反映する
+        /// </summary>
+        private void tbTemplateName_LostFocus(object sender, RoutedEventArgs e)
+        {
+            (DataContext as EditUserDefTemplateViewModel)?.TemplateNameChangedCommand.Execute((sender as TextBox).Text);
+        }
+
+        /// <summary>
+        /// フォルダ名は反映後にViewModelで確認する（重複や使えない文字は元に戻す）
+        /// </summary>
+        private void tbFolderName_LostFocus(object sender, RoutedEventArgs e)
+        {
+            (DataContext as EditUserDefTemplateViewModel)?.FolderNameChangedCommand.Execute((sender as TextBox).DataContext);
+        }
+
         private bool ShowDialog(Window dialog)
         {
             // Child dialogs are owned by this window and centred on it, so they stay in front of

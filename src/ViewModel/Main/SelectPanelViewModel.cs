@@ -426,7 +426,7 @@ namespace RenvaRen.ViewModel.Main
 
                     editUserDef.DataContext = new EditUserDefTemplateViewModel(EditUserDefTemplateViewModel.DialogMode.PresetToUserFolder,
                                                                         false,
-                                                                        SelectedTemplate.Name,
+                                                                        RenvaRenManager.SharedManager().Folder.PageCount,
                                                                         FolderData.Type.EraviewTemplate,
                                                                         null,
                                                                  null);
