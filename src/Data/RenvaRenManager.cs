@@ -936,8 +936,8 @@ namespace RenvaRen.Data
 				{
 					// Folder is skipped in the toggle loop and is derived from whether
 					// FilterOptionFolderNames is empty, so that bit stays in sync with the list of
-					// names.
-					if (value == eFilterOption.Folder)
+					// names. None is no filter to toggle.
+					if (value == eFilterOption.Folder || value == eFilterOption.None)
 						continue;
 
 					/// ビットがONの場合のみ、フィルターの新しいオプションを更新
@@ -2392,6 +2392,7 @@ namespace RenvaRen.Data
 				this.SortType = project.SortType;
 				this.Setting.ThumbnailImageSize = project.ThumbnailImageSize;
 				this.Setting.SelectImageSize = project.SelectImageSize;
+				this.OnDidChangeThumbnailSize(operation);
 
 				this.FilterOptionFolderNames.Clear();
 				if (project.FilterOptionFolderNames != null)

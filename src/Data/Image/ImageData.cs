@@ -122,7 +122,7 @@ namespace RenvaRen.Data.Image
                 }
                 image.EndInit();
 
-                // EXIF向き: 2,4,5,7は左右反転を伴う。3=180度、5,6=右90度、7,8=左90度
+                // EXIF向き: 2,4,5,7は左右反転を伴う。3=180度、6,7=右90度、5,8=左90度（反転の後）
                 var transform = new TransformGroup();
                 if (exifOrientation == 2 || exifOrientation == 4 || exifOrientation == 5 || exifOrientation == 7)
                 {
@@ -131,8 +131,8 @@ namespace RenvaRen.Data.Image
                 switch (exifOrientation)
                 {
                     case 3: case 4: transform.Children.Add(new RotateTransform(180)); break;
-                    case 5: case 6: transform.Children.Add(new RotateTransform(90)); break;
-                    case 7: case 8: transform.Children.Add(new RotateTransform(270)); break;
+                    case 6: case 7: transform.Children.Add(new RotateTransform(90)); break;
+                    case 5: case 8: transform.Children.Add(new RotateTransform(270)); break;
                 }
 
                 BitmapSource result = transform.Children.Count == 0 ? (BitmapSource)image : new TransformedBitmap(image, transform);

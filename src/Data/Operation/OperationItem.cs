@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using RenvaRen.Data.Folder;
 using RenvaRen.Data.Photo;
 
 namespace RenvaRen.Data.Operation
@@ -431,6 +432,28 @@ namespace RenvaRen.Data.Operation
 		{
 			OldName = oldName;
 			NewName = newName;
+		}
+	}
+
+	/// <summary>
+	/// 仕分けフォルダの状態を入れ替える（元に戻す・やり直す用）
+	/// </summary>
+	class SwapFolderDataOperataion : OperationItem
+	{
+		public FolderData NewFolderData { get; }
+
+		public FolderData PrevFolderData { get; }
+
+		/// <summary>
+		/// 入れ替え時にユーザー定義テンプレートも更新するか
+		/// </summary>
+		public bool IsUpdateUserFolder { get; }
+
+		public SwapFolderDataOperataion(FolderData prevFolderData, FolderData newFolderData, bool isUpdateUserFolder = false)
+		{
+			this.PrevFolderData = prevFolderData;
+			this.NewFolderData = newFolderData;
+			this.IsUpdateUserFolder = isUpdateUserFolder;
 		}
 	}
 

@@ -39,6 +39,8 @@ namespace RenvaRen.View.CustomControl
 
         protected override Size MeasureOverride(Size availableSize)
         {
+            // WPFがジェネレーターを繋ぐのはInternalChildrenを最初に読んだ時なので、ItemContainerGeneratorより先に読む
+            UIElementCollection children = this.InternalChildren;
             int itemCount = this.ItemCount;
             this.mColumns = double.IsInfinity(availableSize.Width) ? Math.Max(1, itemCount) : Math.Max(1, (int)(availableSize.Width / this.ItemWidth));
             int rows = (itemCount + this.mColumns - 1) / this.mColumns;

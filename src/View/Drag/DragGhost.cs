@@ -10,6 +10,7 @@ namespace RenvaRen.View.Drag
     internal class DragGhost : Adorner
     {
         private readonly UIElement mGhost;
+        private readonly Size mSize;
         private readonly Point mAlignmentOffset;
         private AdornerLayer mLayer;
         private Point mPosition;
@@ -23,6 +24,7 @@ namespace RenvaRen.View.Drag
 
             // 配置位置に応じて、カーソル位置からゴースト左上までのずれを決める
             Size size = ghost.RenderSize;
+            this.mSize = size;
             double x = alignment.ToString().EndsWith("Left") ? 0 : alignment.ToString().EndsWith("Right") ? -size.Width : -size.Width / 2;
             double y = alignment.ToString().StartsWith("Top") ? 0 : alignment.ToString().StartsWith("Bottom") ? -size.Height : -size.Height / 2;
             this.mAlignmentOffset = new Point(x + offset.X, y + offset.Y);
@@ -60,13 +62,14 @@ namespace RenvaRen.View.Drag
 
         protected override Size MeasureOverride(Size constraint)
         {
-            this.mGhost.Measure(constraint);
-            return this.mGhost.DesiredSize;
+            // 渡された時の大きさのまま測る（ウインドウ全体では測らない）
+            this.mGhost.Measure(this.mSize);
+            return this.mSize;
         }
 
         protected override Size ArrangeOverride(Size finalSize)
         {
-            this.mGhost.Arrange(new Rect(this.mGhost.RenderSize));
+            this.mGhost.Arrange(new Rect(this.mSize));
             return finalSize;
         }
 

@@ -570,6 +570,12 @@ namespace RenvaRen.ViewModel.Main
                 var newSelectedAttachFile = AttachFileData.AttachFileNames.FirstOrDefault(t => (t.FilePath == lastSelectedAttachFile?.FilePath));
                 AttachFileData.SelectedAttachFile = newSelectedAttachFile;
             }
+            else
+            {
+                IsPresetFolder = false;
+                IsIndexFolder = false;
+                IsAbmTemplateFolder = false;
+            }
 
             // With no current folder, the lists stay empty and the context menu is disabled.
             IsContextMenuEnabled = (manager.Folder != null);
