@@ -355,7 +355,7 @@ namespace RenvaRen.ViewModel
 
                 if (uploadSuccess)
                 {
-                    Process.Start(VelberelApi.FINALIZE_URI + "/" + loginInfo.Response.auth_key);
+                    Process.Start("https://photobook.example/app/customer/api/select/finalize/" + loginInfo.Response.auth_key);
                 }
             }
             else
@@ -437,7 +437,7 @@ namespace RenvaRen.ViewModel
 
                 if (uploadSuccess)
                 {
-                    Process.Start(VelberelApi.FINALIZE_URI + "/" + loginInfo.Response.auth_key);
+                    Process.Start("https://photobook.example/app/customer/api/select/finalize/" + loginInfo.Response.auth_key);
                 }
             }
 

@@ -9,9 +9,10 @@ using Xunit;
 namespace RenvaRen.Tests
 {
     /// <summary>
-    /// Points LocalApplicationData (XDG_DATA_HOME under Mono) at a temporary folder, so the
-    /// program's files never touch the real profile, and fills it with the program's own
-    /// start-up copy of its data files (StartUp.CopyResourceFiles; Main goes on to WPF).
+    /// Points LocalApplicationData (XDG_DATA_HOME, which only Mono honours: the set-up stops
+    /// elsewhere) at a temporary folder, so the program's files never touch the real profile,
+    /// and fills it with the program's own start-up copy of its data files
+    /// (StartUp.CopyResourceFiles; Main goes on to WPF).
     /// </summary>
     internal static class TestEnvironment
     {
@@ -19,6 +20,10 @@ namespace RenvaRen.Tests
 
         static TestEnvironment()
         {
+            if (Type.GetType("Mono.Runtime") == null)
+            {
+                throw new InvalidOperationException("The tests run under Mono only: only Mono takes LocalApplicationData from XDG_DATA_HOME, so elsewhere they would change the real profile's RenvaRen files.");
+            }
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
             Directory.CreateDirectory(AppDir);
             typeof(StartUp).GetMethod("CopyResourceFiles", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);

@@ -406,6 +406,7 @@ namespace RenvaRen.View.Main.SelectArea
 
         private void tbInputName_LostFocus(object sender, RoutedEventArgs e)
         {
+            // 編集モード終了
             this.CommitInputName();
         }
 
@@ -433,6 +434,7 @@ namespace RenvaRen.View.Main.SelectArea
             switch (e.Key)
             {
                 case Key.Return:
+                    // 編集モード終了
                     this.CommitInputName();
                     break;
             }
