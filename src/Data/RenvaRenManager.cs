@@ -888,7 +888,7 @@ namespace RenvaRen.Data
 							// list.
 							foreach (PhotoData photo in this.Folder.FolderList.SelectMany(t => t.PhotoList.OrderBy(p => p.FileName)).ToArray())
 							{
-								if (!list.Contains(photo))
+								if (!list.Contains(photo) && this.PhotoList.Contains(photo))
 								{
 									list.Add(photo);
 								}

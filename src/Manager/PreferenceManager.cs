@@ -82,9 +82,11 @@ namespace RenvaRen.Manager
 
                     if (File.Exists(settingFileName))
                     {
-                        // Blocks until a delete event for this file arrives; there is no timeout.
-                        watcher.WaitForChanged(WatcherChangeTypes.Deleted);
+                        // Waits for a delete event for this file, for at most a second, since the
+                        // delete may end before the wait begins.
+                        watcher.WaitForChanged(WatcherChangeTypes.Deleted, 1000);
                     }
+                    watcher.Dispose();
                 }
             }
         }

@@ -52,6 +52,7 @@ namespace RenvaRen.Util
             RegistryKey regIcon = regClasses.CreateSubKey(extKey + @"\DefaultIcon");
             regIcon.SetValue("", iconPath);
             regIcon.Close();
+            regClasses.Close();
         }
     }
 }

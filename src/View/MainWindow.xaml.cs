@@ -169,11 +169,13 @@ namespace RenvaRen.View
 				}
 				else if (result == View.Dialog.OkCancelDialog.eResult.Ok)
 				{
-					if (!await vm.SaveProject())
+					// 保存を待つ間は閉じず、保存できたら閉じ直す
+					e.Cancel = true;
+					if (await vm.SaveProject())
 					{
-						e.Cancel = true;
-						return;
+						_ = this.Dispatcher.BeginInvoke(new Action(this.Close));
 					}
+					return;
 				}
 			}
 
@@ -676,9 +678,9 @@ namespace RenvaRen.View
 		/// </summary>
 		private void Window_SizeChanged(object sender, SizeChangedEventArgs e)
 		{
-			this.rdThumbnailRow.MaxHeight = this.grid.ActualHeight - 350;
+			this.rdThumbnailRow.MaxHeight = Math.Max(0, this.grid.ActualHeight - 350);
 			this.cdPreviewColumn.MinWidth = 450;
-			this.cdPreviewColumn.MaxWidth = this.grid.ActualWidth - 400;
+			this.cdPreviewColumn.MaxWidth = Math.Max(0, this.grid.ActualWidth - 400);
 		}
 
 		private void btnSelectImageSize_Click(object sender, RoutedEventArgs e)
@@ -758,7 +760,8 @@ namespace RenvaRen.View
 				// saved proportion. For example, a grid 1200 wide with 700 saved gives weights 700
 				// and 490.
 				this.cdPreviewColumn.Width = new GridLength(pref.PreviewAreaWidth, System.Windows.GridUnitType.Star);
-				this.cdSelectColumn.Width = new GridLength(this.grid.ActualWidth - 10.0 - pref.PreviewAreaWidth, System.Windows.GridUnitType.Star);
+				// The grid has no width before its first layout, so this weight is set once it is loaded.
+				this.Loaded += (s, args) => this.cdSelectColumn.Width = new GridLength(this.grid.ActualWidth - 10.0 - pref.PreviewAreaWidth, System.Windows.GridUnitType.Star);
 				this.rdThumbnailRow.Height = new GridLength(pref.ThumbnailAreaHeight, System.Windows.GridUnitType.Pixel);
 			}
 		}

@@ -123,9 +123,10 @@ namespace RenvaRen.View
             var vm = DataContext as MainWindowViewModel;
             if (vm != null)
             {
-                // The subscription is made before InitializeComponent and is never removed, so the
-                // view model keeps a reference to this window after it closes.
+                // The subscription is made before InitializeComponent and removed when the window
+                // closes.
                 vm.PropertyChanged += Vm_PropertyChanged;
+                Closed += (s, e) => vm.PropertyChanged -= Vm_PropertyChanged;
             }
 
             InitializeComponent();
@@ -320,10 +321,10 @@ namespace RenvaRen.View
         private void Window_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             // The thumbnail row and the preview column each leave at least 350 pixels for the
-            // other panes. On a window smaller than that the max values become negative.
-            rdThumbnailRow.MaxHeight = grid.ActualHeight - 350;
+            // other panes. On a window smaller than that the max values stay at zero.
+            rdThumbnailRow.MaxHeight = Math.Max(0, grid.ActualHeight - 350);
             cdPreviewColumn.MinWidth = 350;
-            cdPreviewColumn.MaxWidth = grid.ActualWidth - 350;
+            cdPreviewColumn.MaxWidth = Math.Max(0, grid.ActualWidth - 350);
         }
 
         private void btnSelectImageSize_Click(object sender, RoutedEventArgs e)

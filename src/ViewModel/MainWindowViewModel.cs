@@ -1096,18 +1096,17 @@ namespace RenvaRen.ViewModel
                             return;
                         }
 
-                        // A failure to start the external program is swallowed, and the command
-                        // simply ends.
+                        // A failure to start the external program shows the not-found message.
                         try
                         {
                             var processStartInfo = new ProcessStartInfo();
                             processStartInfo.FileName = AbmUtility.GetAbmExecutablePath();
-                            processStartInfo.Arguments = mManager.CurrentProjectFilePath;
+                            processStartInfo.Arguments = $"\"{mManager.CurrentProjectFilePath}\"";
                             Process.Start(processStartInfo);
                         }
                         catch (Exception)
                         {
-                            // nop
+                            ShowMessageDialog(AppWords.GetString("IDS_MESSAGE_ABM_LINKING_ABM_NOT_EXISTS"));
                         }
                     },
                     _ =>
@@ -1992,6 +1991,7 @@ namespace RenvaRen.ViewModel
 
             var viewModel = new OrderWindowViewModel(isMyPageOrder);
             OnRequestOpenOrderWindow(isMyPageOrder, viewModel);
+            viewModel.RemoveEventHandler();
 
             // Runs after the order window returns. It re-checks the files with no dialog owner,
             // and that result decides how the following refresh behaves.
@@ -2089,11 +2089,11 @@ namespace RenvaRen.ViewModel
 
         internal void ThumbnailSelectionChanged(IEnumerable<PhotoData> selectedItems, ePanelType panel = ePanelType.ThumbnailPanel, string folderName = null)
         {
-            // Skips issuing an operation when nothing changed and the thumbnail panel already owns
+            // Skips issuing an operation when nothing changed and the given panel already owns
             // the selection. This avoids an endless loop between the list box callback and the
             // manager event, and avoids empty history entries.
             if (mManager.SelectedPhotos.SequenceEqual(selectedItems.ToArray())
-                && (mManager.SelectedPhotosPanel == ePanelType.ThumbnailPanel))
+                && (mManager.SelectedPhotosPanel == panel))
             {
                 return;
             }
@@ -2207,6 +2207,7 @@ namespace RenvaRen.ViewModel
         private void ShowProgressDialogInner(string message, bool guardDialogClose)
         {
             if (progressDialog != null) {
+                progressDialog.GuardDialogClose = false;
                 progressDialog.Close();
             }
             progressDialog = new LoadingImageDialog();

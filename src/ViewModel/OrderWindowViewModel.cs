@@ -786,6 +786,7 @@ namespace RenvaRen.ViewModel
         {
             if (progressDialog != null)
             {
+                progressDialog.GuardDialogClose = false;
                 progressDialog.Close();
             }
 
@@ -985,6 +986,11 @@ namespace RenvaRen.ViewModel
         private void AddEventHandler()
         {
             mManager.DidChangeThumbnailSize += Manager_DidChangeThumbnailSize;
+        }
+
+        internal void RemoveEventHandler()
+        {
+            mManager.DidChangeThumbnailSize -= Manager_DidChangeThumbnailSize;
         }
 
         private void Manager_DidChangeThumbnailSize(object sender, RenvaRenManager.OperationEventArgs args)

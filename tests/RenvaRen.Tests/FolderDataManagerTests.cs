@@ -96,6 +96,9 @@ namespace RenvaRen.Tests
             var abm = new FolderData("アルバム", "20", false, false, FolderData.Type.AbmTemplate, Guid.NewGuid());
             abm.FolderList.Add(new FolderItem("表紙"));
             new FolderDataManager().AddUserDefFolder(abm);
+            var index = new FolderData("索引", "10", false, true, FolderData.Type.EraviewTemplate, Guid.NewGuid());
+            index.FolderList.Add(new FolderItem("1"));
+            new FolderDataManager().AddUserDefFolder(index);
 
             var loaded = new FolderDataManager().GetFolderData(abm.GUID);
 
@@ -104,6 +107,8 @@ namespace RenvaRen.Tests
             Assert.True(loaded.IsAbmTemplateFolder);
             Assert.False(loaded.IsPresetFolder);
             Assert.Equal(new[] { "表紙" }, loaded.FolderList.Select(t => t.Name));
+            Assert.False(loaded.IsIndexFolder);
+            Assert.True(new FolderDataManager().GetFolderData(index.GUID).IsIndexFolder);
         }
     }
 }

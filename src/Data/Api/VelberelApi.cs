@@ -203,8 +203,8 @@ namespace RenvaRen.Data.Api
                         // Waits one second between slices.
                         System.Threading.Thread.Sleep(1000);
                         count++;
-                        // The offset advances even when the server result is not success; only an
-                        // exception stops the loop, so r holds the last slice's result.
+                        // A slice the server does not accept stops the loop, so r holds that
+                        // slice's result.
                         offset += blockSize;
                     }
                     catch (Exception e)
@@ -231,7 +231,7 @@ namespace RenvaRen.Data.Api
                         r.Exception = e;
                         break;
                     }
-                } while (offset < totalCount);
+                } while (offset < totalCount && r.UploadSuccess);
 
                 return r;
             });

@@ -122,6 +122,7 @@ namespace RenvaRen.Data.Folder
                     Name = folder.Name,
                     FolderList = folder.FolderList.Select(t => t.Name).ToArray(),
                     IsPresetFolder = folder.IsPresetFolder,
+                    IsIndexFolder = folder.IsIndexFolder,
                     PageCount = folder.PageCount,
                     TemplateType = (int)folder.TemplateType,
                     GUID = folder.GUID

@@ -25,6 +25,7 @@ namespace RenvaRen.Util.Extension
 
             // ハッシュ値を求める
             var hash = sha256.ComputeHash(bytes);
+            sha256.Dispose();
 
             // ハッシュ値を16進数文字列に変換する
             var sb = new StringBuilder();

@@ -50,7 +50,7 @@ namespace RenvaRen.View.Dialog
             AuthResponse response = await VelberelApi.Auth(userId, finalHashedPass);
             IsEnabled = true;
 
-            if (response.AuthSuccess)
+            if (response?.AuthSuccess == true)
             {
                 Response = response;
                 DialogResult = true;

@@ -28,7 +28,7 @@ namespace RenvaRen.View.Drag {
 
 			var source = PresentationSource.FromVisual( v ) as HwndSource;
 
-			var hwnd = source.Handle;
+			var hwnd = source?.Handle ?? IntPtr.Zero;
 			Matrix tm;
 
 			if( PresentationSource.FromVisual( v ) != null ) {

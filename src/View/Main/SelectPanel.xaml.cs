@@ -24,11 +24,12 @@ namespace RenvaRen.View.Main
 
 
         /// <summary>
-        /// Subscribes on every data context change, so a context set twice gets two handlers; the
-        /// first sync is deferred so the scroll viewer has laid out before it is moved.
+        /// Moves the subscription from the old context to the new one; the first sync is deferred
+        /// so the scroll viewer has laid out before it is moved.
         /// </summary>
         private void SelectPanel_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (e.OldValue is SelectPanelViewModel oldVm) oldVm.PropertyChanged -= Vm_PropertyChanged;
             var vm = DataContext as SelectPanelViewModel;
             if (vm == null) return;
             vm.PropertyChanged += Vm_PropertyChanged;

@@ -252,7 +252,10 @@ namespace RenvaRen.View.Main
             {
                 var position = e.GetPosition(null);
                 // ドラッグ＆ドロップ開始
-                BeginDrag(e);
+                if (Math.Abs(position.X - _startPoint.X) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(position.Y - _startPoint.Y) > SystemParameters.MinimumVerticalDragDistance)
+                {
+                    BeginDrag(e);
+                }
             }
         }
 

@@ -47,9 +47,7 @@ namespace RenvaRen.ViewModel.Dialog
             {
                 if (_pageCount == value) return;
                 _pageCount = value;
-                // Notifies under FolderCount, so a binding to PageCount is not refreshed by this
-                // setter.
-                RaisePropertyChanged(nameof(FolderCount));
+                RaisePropertyChanged(nameof(PageCount));
             }
             get
             {

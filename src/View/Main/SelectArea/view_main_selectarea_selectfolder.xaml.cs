@@ -92,13 +92,15 @@ namespace RenvaRen.View.Main.SelectArea
 
         private void SelectFolder_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (e.OldValue is SelectFolderViewModel oldVm)
+            {
+                oldVm.PropertyChanged -= Vm_PropertyChanged;
+            }
             var vm = this.DataContext as SelectFolderViewModel;
             if (vm == null)
             {
                 return;
             }
-            // The handler is added on every DataContext change and never removed from the previous
-            // view model.
             vm.PropertyChanged += Vm_PropertyChanged;
             // Dispatcher.BeginInvokeを使うことで、
             // リストボックスのスクロールが実行される前にレンダリングが完了するのを待つことができる
@@ -224,8 +226,11 @@ namespace RenvaRen.View.Main.SelectArea
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                e.GetPosition(null);
-                BeginDrag(e);
+                var position = e.GetPosition(null);
+                if (Math.Abs(position.X - _startPoint.X) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(position.Y - _startPoint.Y) > SystemParameters.MinimumVerticalDragDistance)
+                {
+                    BeginDrag(e);
+                }
             }
         }
 

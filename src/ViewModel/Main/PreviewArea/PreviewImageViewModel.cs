@@ -337,7 +337,7 @@ namespace RenvaRen.ViewModel.Main.PreviewArea
 
         private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (e.Cancelled == true)
+            if (e.Cancelled == true || e.Error != null)
             {
                 return;
             }
