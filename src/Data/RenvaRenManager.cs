@@ -334,9 +334,9 @@ namespace RenvaRen.Data
 			List<String> failedFileNames = new List<String>();
 			List<String> existFileNames = new List<String>();
 
-			for (int i = 0, num = files.Count(); i < num; i++)
+			for (int i = 0, fileCount = files.Count(); i < fileCount; i++)
 			{
-				dialog?.UpdateProgressDialog(num, i + 1);
+				dialog?.UpdateProgressDialog(fileCount, i + 1);
 
 				String path = files[i];
 
@@ -515,19 +515,19 @@ namespace RenvaRen.Data
 		/// </summary>
 		internal PhotoData[] GetPreviewImages()
 		{
-			int num = 1;
+			int previewCount = 1;
 			switch (this.PreviewType)
 			{
-				case ePreviewType.Single: num = 1; break;
-				case ePreviewType.Horizontal_2: num = 2; break;
-				case ePreviewType.Horizontal_3: num = 3; break;
-				case ePreviewType.Vertical_2: num = 2; break;
-				case ePreviewType.Vertical_3: num = 3; break;
-				case ePreviewType.Square_4: num = 4; break;
+				case ePreviewType.Single: previewCount = 1; break;
+				case ePreviewType.Horizontal_2: previewCount = 2; break;
+				case ePreviewType.Horizontal_3: previewCount = 3; break;
+				case ePreviewType.Vertical_2: previewCount = 2; break;
+				case ePreviewType.Vertical_3: previewCount = 3; break;
+				case ePreviewType.Square_4: previewCount = 4; break;
 				default: break;
 			}
 
-			PhotoData[] previewPhotos = new PhotoData[num];
+			PhotoData[] previewPhotos = new PhotoData[previewCount];
 
 			/// 固定されているものを先に入れる
 			var lockedPhotos = this.PhotoList.Where(t => t.Locked);
@@ -556,13 +556,13 @@ namespace RenvaRen.Data
 			}
 
 			/// 固定されていないものを選択中リストから付けたしていく
-			List<PhotoData> lockedScope = photoList.Skip(idx).Where(t => !t.Locked).ToList();
-			int lockCurIdx = 0;
+			List<PhotoData> unlockedScope = photoList.Skip(idx).Where(t => !t.Locked).ToList();
+			int unlockedIdx = 0;
 			for (int i = 0; i < previewPhotos.Length; i++)
 			{
-				if (previewPhotos[i] == null && lockedScope.Count > lockCurIdx)
+				if (previewPhotos[i] == null && unlockedScope.Count > unlockedIdx)
 				{
-					previewPhotos[i] = lockedScope[lockCurIdx++];
+					previewPhotos[i] = unlockedScope[unlockedIdx++];
 				}
 			}
 
@@ -842,14 +842,14 @@ namespace RenvaRen.Data
 					}
 				case eThumbnailSortType.UpdateDate:
 					{
-						var withShootingDatePhotoDataList = this.PhotoList.Select(t => new { data = t, date = imanager.GetImageData(t.FilePath)?.UpdateDate });
+						var withUpdateDatePhotoDataList = this.PhotoList.Select(t => new { data = t, date = imanager.GetImageData(t.FilePath)?.UpdateDate });
 						if (asc)
 						{
-							sortedList = withShootingDatePhotoDataList.OrderBy(t => t.date).ThenBy(t => t.data.FileName).Select(t => t.data);
+							sortedList = withUpdateDatePhotoDataList.OrderBy(t => t.date).ThenBy(t => t.data.FileName).Select(t => t.data);
 						}
 						else
 						{
-							sortedList = withShootingDatePhotoDataList.OrderByDescending(t => t.date).ThenByDescending(t => t.data.FileName).Select(t => t.data);
+							sortedList = withUpdateDatePhotoDataList.OrderByDescending(t => t.date).ThenByDescending(t => t.data.FileName).Select(t => t.data);
 						}
 						break;
 					}
@@ -1526,10 +1526,9 @@ namespace RenvaRen.Data
 			this.UpdateAllFolderItem();
 
 			IEnumerable<string> notFound = result.InvalidFileNames.Concat(result.NotFoundFileNames);
-			// A non-short-circuit & is used here; both sides are plain booleans, so the result is
-			// the same as &&. showDialogObject is called without ?. here, so a caller that can
-			// reach this branch must pass a dialog.
-			if (notFound.Any() & showNotFoundMessage)
+			// showDialogObject is called without ?. here, so a caller that can reach this branch
+			// must pass a dialog.
+			if (notFound.Any() && showNotFoundMessage)
 			{
 				String fileNames = String.Join(",", notFound.Select(t => Path.GetFileName(t)).Take(3));
 				showDialogObject.ShowMessageDialog(String.Format(AppWords.GetString("IDS_MESSAGE_FILE_NOT_FOUND_WHEN_REFRESH"), fileNames));
@@ -1616,9 +1615,9 @@ namespace RenvaRen.Data
 			var prevFileNotExistsList = this.Folder.AttachFileList.Where(t => !t.FileExists).ToList();
 
 			/// モデル表示の更新
-			foreach (AttachFile vm in this.Folder.AttachFileList)
+			foreach (AttachFile attachFile in this.Folder.AttachFileList)
 			{
-				vm.Update();
+				attachFile.Update();
 			}
 
 			this.OnDidUpdateSelectFolder();
@@ -2240,9 +2239,9 @@ namespace RenvaRen.Data
 			project.SortType = this.SortType;
 			project.ThumbnailImageSize = this.Setting.ThumbnailImageSize;
 			project.SelectImageSize = this.Setting.SelectImageSize;
-			// Version 2 is the format written here; on open, ConvertVersionIfNeeds handles other
+			// The current format is written here; on open, ConvertVersionIfNeeds handles other
 			// formats.
-			project.Version = 2;
+			project.Version = ProjectData.CURRENT_VERSION;
 
 			Version appVersion = Assembly.GetExecutingAssembly().GetName().Version;
 			project.AppVersion = $"evi{appVersion.Major}.{appVersion.Minor}.{appVersion.Revision}";
@@ -2354,10 +2353,10 @@ namespace RenvaRen.Data
                         {
 							folderData.FolderList.Add(new FolderItem(folder.Name));
                         }
-						FolderDataManager.AddUserDefFolderResult result1 = this.FolderManager.AddUserDefFolder(folderData);
-						if (result1 != FolderDataManager.AddUserDefFolderResult.NoError)
+						FolderDataManager.AddUserDefFolderResult addResult = this.FolderManager.AddUserDefFolder(folderData);
+						if (addResult != FolderDataManager.AddUserDefFolderResult.NoError)
 						{
-							operation.ShowDialogObject?.ShowMessageDialog(this.GetAddUserDefFolderResultMessage(result1));
+							operation.ShowDialogObject?.ShowMessageDialog(this.GetAddUserDefFolderResultMessage(addResult));
 						}
 
 						rebuildFolder = folderData;
@@ -2438,11 +2437,11 @@ namespace RenvaRen.Data
 				return formatted;
 			}
 
-			int num = 2;
+			int number = 2;
 			do
 			{
-				String suffix2 = string.Format("{0} ({1})", suffix, num++);
-				formatted = name.Substring(0, Math.Min(40 - suffix2.Length, name.Length)) + suffix2;
+				String numberedSuffix = string.Format("{0} ({1})", suffix, number++);
+				formatted = name.Substring(0, Math.Min(40 - numberedSuffix.Length, name.Length)) + numberedSuffix;
 			} while (this.FolderManager.GetFolderData(false, formatted) != null);
 
 			return formatted;

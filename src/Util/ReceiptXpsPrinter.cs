@@ -189,22 +189,22 @@ namespace RenvaRen.Util
             }
 
             // 納品物の付属ファイル内容を表示
-            var text2 = new StringBuilder();
-            text2.AppendLine(AppWords.GetString("IDS_ORDER_RECEIPT_ATTACH_FILE"));
+            var attachText = new StringBuilder();
+            attachText.AppendLine(AppWords.GetString("IDS_ORDER_RECEIPT_ATTACH_FILE"));
             if (folderData.AttachFileList.Any())
             {
                 // 付属ファイルの表示
                 foreach (var a in folderData.AttachFileList)
                 {
-                    text2.AppendLine($@"   {a.FileName} ({a.FormattedFileSize})");
+                    attachText.AppendLine($@"   {a.FileName} ({a.FormattedFileSize})");
                 }
             }
             else
             {
-                text2.AppendLine(
+                attachText.AppendLine(
                     $@"   {AppWords.GetString("IDS_ORDER_RECEIPT_NO_FILES")}");
             }
-            doc.Blocks.Add(new Paragraph(new Run(text2.ToString())));
+            doc.Blocks.Add(new Paragraph(new Run(attachText.ToString())));
 
             return doc;
         }

@@ -67,8 +67,8 @@ namespace RenvaRen.ViewModel
             UpdateLogoImage();
 
             // Leftover order archives are removed at startup.
-            OrderZipArchiver mOrderZipArchiver = new OrderZipArchiver();
-            mOrderZipArchiver.DeleteOrderZip();
+            OrderZipArchiver orderZipArchiver = new OrderZipArchiver();
+            orderZipArchiver.DeleteOrderZip();
 
             if (App.OutputDebugLog) {
                 DebugLog.WriteToFile("RELEASE");
@@ -567,31 +567,31 @@ namespace RenvaRen.ViewModel
 
         private void SetThumbnailImageSize(eThumbnailSize thumbnailSize)
         {
-            var num = 0;
+            var imageSize = 0;
             switch (thumbnailSize)
             {
                 case eThumbnailSize.Large:
-                    num = ConfigManager.GetIntValue("THUMBNAIL_IMAGE_SIZE_LARGE");
+                    imageSize = ConfigManager.GetIntValue("THUMBNAIL_IMAGE_SIZE_LARGE");
                     break;
                 case eThumbnailSize.Medium:
-                    num = ConfigManager.GetIntValue("THUMBNAIL_IMAGE_SIZE_MEDIUM");
+                    imageSize = ConfigManager.GetIntValue("THUMBNAIL_IMAGE_SIZE_MEDIUM");
                     break;
                 case eThumbnailSize.Small:
-                    num = ConfigManager.GetIntValue("THUMBNAIL_IMAGE_SIZE_SMALL");
+                    imageSize = ConfigManager.GetIntValue("THUMBNAIL_IMAGE_SIZE_SMALL");
                     break;
             }
             // Heights and widths are derived from the configured image size. For example, a size
             // of 120 gives an area height of 218, an item width of 140 and an item height of 164.
             // An unknown size leaves the size at 0, which gives 98, 20 and 44.
-            ThumbnailAreaMinHeight = num + 98;
-            ThumbnailAreaHeight = num + 98;
+            ThumbnailAreaMinHeight = imageSize + 98;
+            ThumbnailAreaHeight = imageSize + 98;
 
-            var thumbnailItemWidth = num + 20;
-            var thumbnailItemHeight = num + 44;
+            var thumbnailItemWidth = imageSize + 20;
+            var thumbnailItemHeight = imageSize + 44;
 
             // Written as double into application resources because the XAML sizes are bound to
             // these keys as doubles.
-            Application.Current.Resources["ThumbnailImageSize"] = (double)num;
+            Application.Current.Resources["ThumbnailImageSize"] = (double)imageSize;
             Application.Current.Resources["ThumbnailItemWidth"] = (double)thumbnailItemWidth;
             Application.Current.Resources["ThumbnailItemHeight"] = (double)thumbnailItemHeight;
 
@@ -600,28 +600,28 @@ namespace RenvaRen.ViewModel
 
         private void SetSelectImageSize(eThumbnailSize thumbnailSize)
         {
-            var num = 0;
+            var imageSize = 0;
             switch (thumbnailSize)
             {
                 case eThumbnailSize.Large:
-                    num = ConfigManager.GetIntValue("THUMBNAIL_IMAGE_SIZE_LARGE");
+                    imageSize = ConfigManager.GetIntValue("THUMBNAIL_IMAGE_SIZE_LARGE");
                     break;
                 case eThumbnailSize.Medium:
-                    num = ConfigManager.GetIntValue("THUMBNAIL_IMAGE_SIZE_MEDIUM");
+                    imageSize = ConfigManager.GetIntValue("THUMBNAIL_IMAGE_SIZE_MEDIUM");
                     break;
                 case eThumbnailSize.Small:
-                    num = ConfigManager.GetIntValue("THUMBNAIL_IMAGE_SIZE_SMALL");
+                    imageSize = ConfigManager.GetIntValue("THUMBNAIL_IMAGE_SIZE_SMALL");
                     break;
             }
             // The select panel uses the same item padding as the thumbnail panel, but only 60 for
             // the list box. A size of 120 gives 180.
-            SelectFolderListBoxMinHeight = num + 60;
-            SelectFolderListBoxHeight = num + 60;
+            SelectFolderListBoxMinHeight = imageSize + 60;
+            SelectFolderListBoxHeight = imageSize + 60;
 
-            var thumbnailItemWidth = num + 20;
-            var thumbnailItemHeight = num + 44;
+            var thumbnailItemWidth = imageSize + 20;
+            var thumbnailItemHeight = imageSize + 44;
 
-            Application.Current.Resources["SelectPanelThumbnailImageSize"] = (double)num;
+            Application.Current.Resources["SelectPanelThumbnailImageSize"] = (double)imageSize;
             Application.Current.Resources["SelectPanelThumbnailItemWidth"] = (double)thumbnailItemWidth;
             Application.Current.Resources["SelectPanelThumbnailItemHeight"] = (double)thumbnailItemHeight;
 
@@ -816,7 +816,7 @@ namespace RenvaRen.ViewModel
         internal async Task<bool> SaveAsProject(string savePath = null)
         {
             // Refreshes first so the missing-file checks below see the current disk state.
-            var result = await mManager.RefreshImages(this);
+            await mManager.RefreshImages(this);
             mManager.RefreshAttachFiles(null);
 
             var imanager = ImageDataManager.SharedManager();
@@ -1030,7 +1030,7 @@ namespace RenvaRen.ViewModel
                             }
                         }
 
-                        var result = await mManager.RefreshImages(this);
+                        await mManager.RefreshImages(this);
                         mManager.RefreshAttachFiles(null);
 
                         if (!mManager.CheckSelectedFileExists(this, false))
@@ -1327,10 +1327,10 @@ namespace RenvaRen.ViewModel
                         ofd.Filter = "画像データ|*.png;*.jpg";
 
                         this.IsFileDialogOpen = true;
-                        var result2 = ofd.ShowDialog().Value;
+                        var isFileSelected = ofd.ShowDialog().Value;
                         this.IsFileDialogOpen = false;
 
-                        if (!result2)
+                        if (!isFileSelected)
                             return;
 
                         // Overwrites the stored logo copy. This works because UpdateLogoImage does
@@ -1851,13 +1851,13 @@ namespace RenvaRen.ViewModel
                         }
                         // Steps from the first selected photo. At the end of the list nothing
                         // happens.
-                        var selectedPhotos = mManager.SelectedPhotos.FirstOrDefault();
-                        if (selectedPhotos == null) {
+                        var selectedPhoto = mManager.SelectedPhotos.FirstOrDefault();
+                        if (selectedPhoto == null) {
                             //何も選択されて無ければ先頭を選択
                             var first = mManager.PhotoList.FirstOrDefault();
                             mManager.DoOperation(new SelectThumbnailOperation(new PhotoData[] { first }, ePanelType.ThumbnailPanel, null), false, false);
                         } else {
-                            var nextIndex = mManager.PhotoList.IndexOf(selectedPhotos) + 1;
+                            var nextIndex = mManager.PhotoList.IndexOf(selectedPhoto) + 1;
                             if (nextIndex < mManager.PhotoList.Count) {
                                 var next = mManager.PhotoList[nextIndex];
                                 mManager.DoOperation(new SelectThumbnailOperation(new PhotoData[] { next }, ePanelType.ThumbnailPanel, null), false, false);
@@ -1879,18 +1879,18 @@ namespace RenvaRen.ViewModel
                         if (!mManager.PhotoList.Any()) {
                             return;
                         }
-                        var selectedPhotos = mManager.SelectedPhotos.FirstOrDefault();
+                        var selectedPhoto = mManager.SelectedPhotos.FirstOrDefault();
                         // With nothing selected, the previous command also selects the first
                         // photo, not the last.
-                        if (selectedPhotos == null) {
+                        if (selectedPhoto == null) {
                             //何も選択されて無ければ先頭を選択
                             var first = mManager.PhotoList.FirstOrDefault();
                             mManager.DoOperation(new SelectThumbnailOperation(new PhotoData[] { first }, ePanelType.ThumbnailPanel, null), false, false);
                         } else {
-                            var nextIndex = mManager.PhotoList.IndexOf(selectedPhotos) - 1;
-                            if (nextIndex >= 0) {
-                                var next = mManager.PhotoList[nextIndex];
-                                mManager.DoOperation(new SelectThumbnailOperation(new PhotoData[] { next }, ePanelType.ThumbnailPanel, null), false, false);
+                            var prevIndex = mManager.PhotoList.IndexOf(selectedPhoto) - 1;
+                            if (prevIndex >= 0) {
+                                var prev = mManager.PhotoList[prevIndex];
+                                mManager.DoOperation(new SelectThumbnailOperation(new PhotoData[] { prev }, ePanelType.ThumbnailPanel, null), false, false);
                             }
                         }
                     }
@@ -1953,8 +1953,8 @@ namespace RenvaRen.ViewModel
                 // The index-book limits are inclusive. With a minimum of 10 and a maximum of 100,
                 // 9 photos are rejected and both 10 and 100 are accepted. My-page orders skip
                 // these limits.
-                var indexBookOrderMinPhotos = RenvaRen.Manager.ConfigManager.GetIntValue("INDEX_BOOK_ORDER_MIN_PHOTOS");
-                var indexBookOrderMaxPhotos = RenvaRen.Manager.ConfigManager.GetIntValue("INDEX_BOOK_ORDER_MAX_PHOTOS");
+                var indexBookOrderMinPhotos = ConfigManager.GetIntValue("INDEX_BOOK_ORDER_MIN_PHOTOS");
+                var indexBookOrderMaxPhotos = ConfigManager.GetIntValue("INDEX_BOOK_ORDER_MAX_PHOTOS");
 
                 if (mManager.Folder.TotalCount < indexBookOrderMinPhotos)
                 {

@@ -484,9 +484,9 @@ namespace RenvaRen.ViewModel
 
             // The book name is user input, so characters that are not allowed in file names are
             // replaced with '_' before it becomes part of the receipt file name.
-            string preFix = bookName.GetSanitizedFileName('_');
+            string prefix = bookName.GetSanitizedFileName('_');
 
-            string fileName = preFix + AppWords.GetString("IDS_ORDER_RECEIPT_ORDER_INFO") + "_" + orderDate.ToString("yyyyMMdd-HHmmss") + ".pdf";
+            string fileName = prefix + AppWords.GetString("IDS_ORDER_RECEIPT_ORDER_INFO") + "_" + orderDate.ToString("yyyyMMdd-HHmmss") + ".pdf";
 
             string receiptOutputPath = null;
 
@@ -1061,8 +1061,8 @@ namespace RenvaRen.ViewModel
 
             PreferenceManager pref = PreferenceManager.SharedPreference();
 
-            var task = await VelberelApi.Auth(pref.AuthUserID, pref.AuthPassHashed);
-            if (task.AuthSuccess)
+            var authResult = await VelberelApi.Auth(pref.AuthUserID, pref.AuthPassHashed);
+            if (authResult.AuthSuccess)
             {
                 UserLoginID = pref.AuthUserID;
             }

@@ -38,11 +38,11 @@ namespace RenvaRen.Data.Api
         {
             try
             {
-                var t = (HttpWebRequest)WebRequest.Create(AUTH_URI);
-                t.Timeout = 10000;
-                t.AllowAutoRedirect = false;
-                t.Method = "GET";
-                using (await t.GetResponseAsync())
+                var request = (HttpWebRequest)WebRequest.Create(AUTH_URI);
+                request.Timeout = 10000;
+                request.AllowAutoRedirect = false;
+                request.Method = "GET";
+                using (await request.GetResponseAsync())
                 {
                     if (App.OutputDebugLog)
                     {
@@ -68,7 +68,7 @@ namespace RenvaRen.Data.Api
         public static async Task<AuthResponse> Auth(string userId, string hashedPass)
         {
             // JSONを作成.
-            var AuthRequestObject = new AuthRequest()
+            var authRequest = new AuthRequest()
             {
                 user_id = userId,
                 password = hashedPass
@@ -76,7 +76,7 @@ namespace RenvaRen.Data.Api
             // MaxJsonLength is raised so long responses do not make deserialization throw.
             var jsonSerializer = new JavaScriptSerializer();
             jsonSerializer.MaxJsonLength = int.MaxValue;
-            string jsonString = jsonSerializer.Serialize(AuthRequestObject);
+            string jsonString = jsonSerializer.Serialize(authRequest);
 
             try
             {
@@ -137,16 +137,16 @@ namespace RenvaRen.Data.Api
                     {
                         // The returned task is not awaited; it only adds an availability line to
                         // the debug log.
-                        Task<bool> task = IsApiAvailable();
+                        _ = IsApiAvailable();
                         DebugLog.WriteNetworkInfoToFile();
-                        string costomMessage = e.GetType().Name + "\r\n--------------------------\r\n" + e.Message + "\r\n--------------------------\r\n" + e.StackTrace;
+                        string customMessage = e.GetType().Name + "\r\n--------------------------\r\n" + e.Message + "\r\n--------------------------\r\n" + e.StackTrace;
                         if (e.InnerException != null && e.InnerException is System.Net.Sockets.SocketException)
                         {
                             System.Net.Sockets.SocketException se = e.InnerException as System.Net.Sockets.SocketException;
-                            costomMessage = costomMessage + "\r\nInner Exception\r\n" + se.GetType().Name + "\r\n--------------------------\r\nErrorCode: " + se.ErrorCode + "\r\nNativeErrorCode: " + se.NativeErrorCode + "\r\nSocketErrorCode: " + se.SocketErrorCode + "\r\nSource: " + se.Source + "\r\n\r\n--------------------------\r\n" + se.Message + "\r\n--------------------------\r\n" + se.StackTrace;
+                            customMessage = customMessage + "\r\nInner Exception\r\n" + se.GetType().Name + "\r\n--------------------------\r\nErrorCode: " + se.ErrorCode + "\r\nNativeErrorCode: " + se.NativeErrorCode + "\r\nSocketErrorCode: " + se.SocketErrorCode + "\r\nSource: " + se.Source + "\r\n\r\n--------------------------\r\n" + se.Message + "\r\n--------------------------\r\n" + se.StackTrace;
                         }
 
-                        DebugLog.WriteToFile(costomMessage);
+                        DebugLog.WriteToFile(customMessage);
                     }
                     // A failure is returned, not thrown, with value left null so UploadSuccess is
                     // false.
@@ -211,18 +211,18 @@ namespace RenvaRen.Data.Api
                     {
                         if (App.OutputDebugLog)
                         {
-                            Task<bool> task = IsApiAvailable();
+                            _ = IsApiAvailable();
                             DebugLog.WriteNetworkInfoToFile();
-                            string costomMessage = e.GetType().Name + "\r\n--------------------------\r\n" + e.Message + "\r\n--------------------------\r\n" + e.StackTrace;
+                            string customMessage = e.GetType().Name + "\r\n--------------------------\r\n" + e.Message + "\r\n--------------------------\r\n" + e.StackTrace;
                             if (e.InnerException != null && e.InnerException is System.Net.Sockets.SocketException)
                             {
                                 System.Net.Sockets.SocketException se = e.InnerException as System.Net.Sockets.SocketException;
-                                costomMessage = costomMessage + "\r\nInner Exception\r\n" + se.GetType().Name + "\r\n--------------------------\r\nErrorCode: " + se.ErrorCode + "\r\nNativeErrorCode: " + se.NativeErrorCode + "\r\nSocketErrorCode: " + se.SocketErrorCode + "\r\nSource: " + se.Source + "\r\n\r\n--------------------------\r\n" + se.Message + "\r\n--------------------------\r\n" + se.StackTrace;
+                                customMessage = customMessage + "\r\nInner Exception\r\n" + se.GetType().Name + "\r\n--------------------------\r\nErrorCode: " + se.ErrorCode + "\r\nNativeErrorCode: " + se.NativeErrorCode + "\r\nSocketErrorCode: " + se.SocketErrorCode + "\r\nSource: " + se.Source + "\r\n\r\n--------------------------\r\n" + se.Message + "\r\n--------------------------\r\n" + se.StackTrace;
                             }
 
-                            DebugLog.WriteToFile(costomMessage);
+                            DebugLog.WriteToFile(customMessage);
 
-                            MessageBox.Show(costomMessage);
+                            MessageBox.Show(customMessage);
                         }
 
                         // On an exception the loop stops and the exception is returned for the
@@ -269,18 +269,18 @@ namespace RenvaRen.Data.Api
                 {
                     if (App.OutputDebugLog)
                     {
-                        Task<bool> task = IsApiAvailable();
+                        _ = IsApiAvailable();
                         DebugLog.WriteNetworkInfoToFile();
-                        string costomMessage = e.GetType().Name + "\r\n--------------------------\r\n" + e.Message + "\r\n--------------------------\r\n" + e.StackTrace;
+                        string customMessage = e.GetType().Name + "\r\n--------------------------\r\n" + e.Message + "\r\n--------------------------\r\n" + e.StackTrace;
                         if (e.InnerException != null && e.InnerException is System.Net.Sockets.SocketException)
                         {
                             System.Net.Sockets.SocketException se = e.InnerException as System.Net.Sockets.SocketException;
-                            costomMessage = costomMessage + "\r\nInner Exception\r\n" + se.GetType().Name + "\r\n--------------------------\r\nErrorCode: " + se.ErrorCode + "\r\nNativeErrorCode: " + se.NativeErrorCode + "\r\nSocketErrorCode: " + se.SocketErrorCode + "\r\nSource: " + se.Source + "\r\n\r\n--------------------------\r\n" + se.Message + "\r\n--------------------------\r\n" + se.StackTrace;
+                            customMessage = customMessage + "\r\nInner Exception\r\n" + se.GetType().Name + "\r\n--------------------------\r\nErrorCode: " + se.ErrorCode + "\r\nNativeErrorCode: " + se.NativeErrorCode + "\r\nSocketErrorCode: " + se.SocketErrorCode + "\r\nSource: " + se.Source + "\r\n\r\n--------------------------\r\n" + se.Message + "\r\n--------------------------\r\n" + se.StackTrace;
                         }
 
-                        DebugLog.WriteToFile(costomMessage);
+                        DebugLog.WriteToFile(customMessage);
 
-                        MessageBox.Show(costomMessage);
+                        MessageBox.Show(customMessage);
                     }
 
                     return new UploadResponse()
@@ -328,18 +328,18 @@ namespace RenvaRen.Data.Api
                     {
                         if (App.OutputDebugLog)
                         {
-                            Task<bool> task = IsApiAvailable();
+                            _ = IsApiAvailable();
                             DebugLog.WriteNetworkInfoToFile();
-                            string costomMessage = e.GetType().Name + "\r\n--------------------------\r\n" + e.Message + "\r\n--------------------------\r\n" + e.StackTrace;
+                            string customMessage = e.GetType().Name + "\r\n--------------------------\r\n" + e.Message + "\r\n--------------------------\r\n" + e.StackTrace;
                             if (e.InnerException != null && e.InnerException is System.Net.Sockets.SocketException)
                             {
                                 System.Net.Sockets.SocketException se = e.InnerException as System.Net.Sockets.SocketException;
-                                costomMessage = costomMessage + "\r\nInner Exception\r\n" + se.GetType().Name + "\r\n--------------------------\r\nErrorCode: " + se.ErrorCode + "\r\nNativeErrorCode: " + se.NativeErrorCode + "\r\nSocketErrorCode: " + se.SocketErrorCode + "\r\nSource: " + se.Source + "\r\n\r\n--------------------------\r\n" + se.Message + "\r\n--------------------------\r\n" + se.StackTrace;
+                                customMessage = customMessage + "\r\nInner Exception\r\n" + se.GetType().Name + "\r\n--------------------------\r\nErrorCode: " + se.ErrorCode + "\r\nNativeErrorCode: " + se.NativeErrorCode + "\r\nSocketErrorCode: " + se.SocketErrorCode + "\r\nSource: " + se.Source + "\r\n\r\n--------------------------\r\n" + se.Message + "\r\n--------------------------\r\n" + se.StackTrace;
                             }
 
-                            DebugLog.WriteToFile(costomMessage);
+                            DebugLog.WriteToFile(customMessage);
 
-                            MessageBox.Show(costomMessage);
+                            MessageBox.Show(customMessage);
                         }
 
                         r = new UploadResponse();

@@ -89,22 +89,22 @@ namespace RenvaRen.Data.Project
 				if (isMacData) return false;
 
 				//フィルターオプションの変換処理
-				bool isRate4 = ((this.FilterOption & eFilterOption.Rating4) != (eFilterOption)0);
-				bool isRate3 = ((this.FilterOption & eFilterOption.Rating3) != (eFilterOption)0);
-				bool isRate2 = ((this.FilterOption & eFilterOption.Rating2) != (eFilterOption)0);
-				bool isRate1 = ((this.FilterOption & eFilterOption.Rating1) != (eFilterOption)0);
-				bool isRate0 = ((this.FilterOption & eFilterOption.None) != (eFilterOption)0);
-				bool isRate5 = ((this.FilterOption & eFilterOption.Rating5) != (eFilterOption)0);
-				bool isRateNone = ((this.FilterOption & eFilterOption.Rating0) != (eFilterOption)0);
+				bool isRate4 = ((this.FilterOption & eFilterOption.Rating4) != 0);
+				bool isRate3 = ((this.FilterOption & eFilterOption.Rating3) != 0);
+				bool isRate2 = ((this.FilterOption & eFilterOption.Rating2) != 0);
+				bool isRate1 = ((this.FilterOption & eFilterOption.Rating1) != 0);
+				bool isRate0 = ((this.FilterOption & eFilterOption.None) != 0);
+				bool isRate5 = ((this.FilterOption & eFilterOption.Rating5) != 0);
+				bool isRateNone = ((this.FilterOption & eFilterOption.Rating0) != 0);
 
-				bool isLabelRed = ((this.FilterOption & eFilterOption.LabelRed) != (eFilterOption)0);
-				bool isLabelYll = ((this.FilterOption & eFilterOption.LabelYellow) != (eFilterOption)0);
-				bool isLabelGrn = ((this.FilterOption & eFilterOption.LabelGreen) != (eFilterOption)0);
-				bool isLabelBlu = ((this.FilterOption & eFilterOption.LabelBlue) != (eFilterOption)0);
-				bool isLabelNone = ((this.FilterOption & eFilterOption.LabelNone) != (eFilterOption)0);
+				bool isLabelRed = ((this.FilterOption & eFilterOption.LabelRed) != 0);
+				bool isLabelYll = ((this.FilterOption & eFilterOption.LabelYellow) != 0);
+				bool isLabelGrn = ((this.FilterOption & eFilterOption.LabelGreen) != 0);
+				bool isLabelBlu = ((this.FilterOption & eFilterOption.LabelBlue) != 0);
+				bool isLabelNone = ((this.FilterOption & eFilterOption.LabelNone) != 0);
 
-				bool isSorted = ((this.FilterOption & eFilterOption.Sorted) != (eFilterOption)0);
-				bool isUnsorted = ((this.FilterOption & eFilterOption.Unsorted) != (eFilterOption)0);
+				bool isSorted = ((this.FilterOption & eFilterOption.Sorted) != 0);
+				bool isUnsorted = ((this.FilterOption & eFilterOption.Unsorted) != 0);
 
 				// Every old flag is read into a local first because the value is rebuilt from
 				// scratch; reading flags while ORing new ones would mix old and new meanings.

@@ -166,18 +166,18 @@ namespace RenvaRen.View.Main.PreviewArea {
 				var dpi = this.GetDpiScaleFactor();
 
 				// プレビュー画像上のマウスクリックポイント取得
-				var p1 = Mouse.GetPosition( this.btnPreviewImage );
+				var clickPoint = Mouse.GetPosition( this.btnPreviewImage );
 
 				// クリックしたスクリーン上の位置を算出
-				var p2 = this.btnPreviewImage.PointToScreen( p1 );
-				p2.X /= dpi.X;
-				p2.Y /= dpi.Y;
+				var screenPoint = this.btnPreviewImage.PointToScreen( clickPoint );
+				screenPoint.X /= dpi.X;
+				screenPoint.Y /= dpi.Y;
 
 				// プレビュー画像エリアのスクリーン座標を算出
-				var p3 = this.btnPreviewImage.PointToScreen( new Point( 0, 0 ) );
-				p3.X /= dpi.X;
-				p3.Y /= dpi.Y;
-				var area = new Rect(p3, this.btnPreviewImage.RenderSize);
+				var areaOrigin = this.btnPreviewImage.PointToScreen( new Point( 0, 0 ) );
+				areaOrigin.X /= dpi.X;
+				areaOrigin.Y /= dpi.Y;
+				var area = new Rect(areaOrigin, this.btnPreviewImage.RenderSize);
 
 				// 拡大画像のウインドウサイズ
 				int ns = ConfigManager.GetIntValue( "PREVIEW_IMAGE_ZOOM_SIZE" );
@@ -188,9 +188,9 @@ namespace RenvaRen.View.Main.PreviewArea {
 					Image = image,
 					Width = ns,
 					Height = ns,
-					Left = p2.X - ns / 2,
-					Top = p2.Y - ns / 2,
-					ClickPointOnPreview = p1,
+					Left = screenPoint.X - ns / 2,
+					Top = screenPoint.Y - ns / 2,
+					ClickPointOnPreview = clickPoint,
 					PreviewImageArea = area,
 					ShowInTaskbar = false
 				};
