@@ -52,7 +52,7 @@ namespace RenvaRen.Manager
             {
                 // Opening the per-user configuration is done only to see whether it parses; the
                 // result is not used.
-                var cfg = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);
+                ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);
             }
             catch (ConfigurationErrorsException error)
             {
@@ -62,10 +62,10 @@ namespace RenvaRen.Manager
                 {
                     // The file name may be carried only by the inner exception, so it is checked
                     // as a fallback.
-                    var csee = error.InnerException as ConfigurationErrorsException;
+                    var innerError = error.InnerException as ConfigurationErrorsException;
 
-                    if (csee != null && !string.IsNullOrEmpty(csee.Filename))
-                        settingFileName = csee.Filename;
+                    if (innerError != null && !string.IsNullOrEmpty(innerError.Filename))
+                        settingFileName = innerError.Filename;
                 }
 
                 if (string.IsNullOrEmpty(settingFileName))
@@ -155,8 +155,7 @@ namespace RenvaRen.Manager
 			{
 				// Unlike the window properties, this parse is not guarded; an invalid stored
 				// colour string throws.
-				Color col = (Color)ColorConverter.ConvertFromString(Properties.Settings.Default.SettingPreviewPanelColor);
-				return col;
+				return (Color)ColorConverter.ConvertFromString(Properties.Settings.Default.SettingPreviewPanelColor);
 			}
 			set
 			{
@@ -170,8 +169,7 @@ namespace RenvaRen.Manager
 		{
 			get
 			{
-				Color col = (Color)ColorConverter.ConvertFromString(Properties.Settings.Default.SettingSelectPanelColor);
-				return col;
+				return (Color)ColorConverter.ConvertFromString(Properties.Settings.Default.SettingSelectPanelColor);
 			}
 			set
 			{
@@ -184,8 +182,7 @@ namespace RenvaRen.Manager
 		{
 			get
 			{
-				Color col = (Color)ColorConverter.ConvertFromString(Properties.Settings.Default.SettingThumbnailPanelColor);
-				return col;
+				return (Color)ColorConverter.ConvertFromString(Properties.Settings.Default.SettingThumbnailPanelColor);
 			}
 			set
 			{
@@ -198,8 +195,7 @@ namespace RenvaRen.Manager
 		{
 			get
 			{
-				Color col = (Color)ColorConverter.ConvertFromString(Properties.Settings.Default.SettingPanelBorderColor);
-				return col;
+				return (Color)ColorConverter.ConvertFromString(Properties.Settings.Default.SettingPanelBorderColor);
 			}
 			set
 			{
@@ -212,8 +208,7 @@ namespace RenvaRen.Manager
 		{
 			get
 			{
-				Color col = (Color)ColorConverter.ConvertFromString(Properties.Settings.Default.SettingSelectBorderColor);
-				return col;
+				return (Color)ColorConverter.ConvertFromString(Properties.Settings.Default.SettingSelectBorderColor);
 			}
 			set
 			{
@@ -228,8 +223,7 @@ namespace RenvaRen.Manager
 			{
 				// The stored int is cast without range check, so an unknown number gives an enum
 				// value with no named member.
-				eColorTheme theme = (eColorTheme)Properties.Settings.Default.SettingAppColorThemeType;
-				return theme;
+				return (eColorTheme)Properties.Settings.Default.SettingAppColorThemeType;
 			}
 			set
 			{
@@ -242,8 +236,7 @@ namespace RenvaRen.Manager
         {
             get
             {
-                string systemName = Properties.Settings.Default.SettingAppSystemName;
-                return systemName;
+                return Properties.Settings.Default.SettingAppSystemName;
             }
             set
             {
@@ -378,8 +371,7 @@ namespace RenvaRen.Manager
             get
             {
                 // Stored as int like the other enums; the cast does not validate the number.
-                MainWindow.LayoutMode layout = (MainWindow.LayoutMode)Properties.Settings.Default.SettingLayoutMode;
-                return layout;
+                return (MainWindow.LayoutMode)Properties.Settings.Default.SettingLayoutMode;
             }
             set
             {
