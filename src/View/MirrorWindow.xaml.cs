@@ -267,7 +267,7 @@ namespace RenvaRen.View
             // When a layout has no minimized icon, the style is cleared. The background brush
             // keeps whatever value it was last given, which does not matter because the minimized
             // pane is collapsed then.
-            var iconStyle = (Style)null;
+            Style iconStyle = null;
             switch (layout.MinimizedPanelIconType)
             {
                 case eMinimizedPanelIcon.Preview:

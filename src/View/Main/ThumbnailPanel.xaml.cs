@@ -1,3 +1,4 @@
+using RenvaRen.Data;
 using RenvaRen.Data.Photo;
 using RenvaRen.Util.Extension;
 using RenvaRen.View.CustomControl;
@@ -289,7 +290,7 @@ namespace RenvaRen.View.Main
                       el,  ghostView , 0.8, GhostAlignment.MiddleCenter, new Point(0,20));
                 ghost.Show();
             }
-            var data = new DataObject("PhotoData", new Main.SelectArea.ThumbnailDragData(null, draggedData));
+            var data = new DataObject(Defines.ThumbnailDragDataFormatString, new Main.SelectArea.ThumbnailDragData(null, draggedData));
 
             // Blocks until the drop ends; the ghost is then removed and the pending drag flag
             // cleared whatever the result.
@@ -335,7 +336,7 @@ namespace RenvaRen.View.Main
             var vm = item.DataContext as ThumbnailImageViewModel;
             if (vm == null) return;
             var selects = listBox.ItemsSource.OfType<ThumbnailImageViewModel>().Where(t => t.IsSelected).ToArray();
-            var multiSelected = (selects.Length == 1 && selects[0] == vm) ? false : true;
+            var multiSelected = !(selects.Length == 1 && selects[0] == vm);
 
             if (Keyboard.Modifiers == ModifierKeys.None && multiSelected)
             {

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using RenvaRen.Data;
 using RenvaRen.Data.Photo;
 using RenvaRen.Manager;
 using RenvaRen.Util;
@@ -118,7 +119,7 @@ namespace RenvaRen.View.Main.PreviewArea {
 			}
 
 			var dragData = new ThumbnailDragData( null, new PhotoData[] { model.PhotoData } );
-			var data = new DataObject( "PhotoData", dragData );
+			var data = new DataObject( Defines.ThumbnailDragDataFormatString, dragData );
 			// DoDragDrop blocks until the drop or cancel, so the ghost is removed only after the
 			// drag has fully ended.
 			DragDrop.DoDragDrop( sender as DependencyObject, data, DragDropEffects.Move );

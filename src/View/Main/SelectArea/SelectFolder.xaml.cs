@@ -172,9 +172,9 @@ namespace RenvaRen.View.Main.SelectArea
 
         private void listBox_DragOver(object sender, DragEventArgs e)
         {
-            if (e.Data.GetDataPresent("PhotoData") == true)
+            if (e.Data.GetDataPresent(Defines.ThumbnailDragDataFormatString) == true)
             {
-                var dragData = e.Data.GetData("PhotoData") as ThumbnailDragData;
+                var dragData = e.Data.GetData(Defines.ThumbnailDragDataFormatString) as ThumbnailDragData;
                 var vm = this.DataContext as SelectFolderViewModel;
                 IEnumerable<PhotoData> photoDataArray = vm.Thumbnails.Select(t => t.PhotoData);
                 // Refused when every dragged photo is already in this folder; for example,
@@ -201,9 +201,9 @@ namespace RenvaRen.View.Main.SelectArea
 
         private void listBox_Drop(object sender, DragEventArgs e)
         {
-            if (e.Data.GetDataPresent("PhotoData") == true)
+            if (e.Data.GetDataPresent(Defines.ThumbnailDragDataFormatString) == true)
             {
-                var data = e.Data.GetData("PhotoData") as ThumbnailDragData;
+                var data = e.Data.GetData(Defines.ThumbnailDragDataFormatString) as ThumbnailDragData;
                 if (data == null)
                 {
                     return;
@@ -269,7 +269,7 @@ namespace RenvaRen.View.Main.SelectArea
                 ghost.Show();
             }
 
-            var dataObj = new DataObject("PhotoData", new ThumbnailDragData(vm.Name, selectedItemArray));
+            var dataObj = new DataObject(Defines.ThumbnailDragDataFormatString, new ThumbnailDragData(vm.Name, selectedItemArray));
             // DoDragDrop blocks until the drop or cancel, so the cleanup below always runs after
             // the drag has ended.
             DragDrop.DoDragDrop(listView, dataObj, DragDropEffects.Move);
